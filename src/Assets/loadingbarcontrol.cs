@@ -40,7 +40,7 @@ public class loadingbarcontrol : MonoBehaviour {
     private bool comepleted = false;
     private float lastpercentage = 0.0f;
     private bool working = false;
-    private String server = "203.0.113.10";
+    public String server = "203.0.113.10";
     private int infoport = 1241;
     private String version = "release1";
     private float width = 100;
@@ -486,7 +486,7 @@ public class loadingbarcontrol : MonoBehaviour {
     IEnumerator ConnectToServer()
     {
         working = true;
-        StartCoroutine(tcp.init());
+        StartCoroutine(tcp.init(true));
         float waitingtime = 2.5f;
         do
         {

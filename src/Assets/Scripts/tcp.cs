@@ -31,7 +31,7 @@ public class tcp : MonoBehaviour
     public bool reload = false;
     public bool checkerallowed = false;
 
-    private string server = "203.0.113.10";
+    public string server = "203.0.113.10";
     private int port = 1240;
 
     public TcpClient client = new TcpClient();

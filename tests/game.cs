@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A new player's game in-process: the server stand-in on 127.0.0.1 and the player's own scenes and commands.
+public class game : IDisposable
+{
+    public gameserver server;
+    public player player;
+    public readonly string prefs = Path.GetTempFileName();
+
+    public game(bool serve = true, string version = "release1", bool down = false)
+    {
+        File.Delete(prefs);
+        player.framems = 5;
+        if (serve) start(version, down);
+        player = new player(prefs);
+    }
+
+    public void start(string version = "release1", bool down = false)
+    {
+        server = new gameserver(null, version, down);
+        server.start();
+    }
+
+    public string run(string command)
+    {
+        return player.run(command);
+    }
+
+    // Runs frames until the screen shows text; returns the screen.
+    public string until(string text, double seconds = 15)
+    {
+        Stopwatch w = Stopwatch.StartNew();
+        string screen;
+        while (!(screen = player.look()).Contains(text))
+        {
+            Assert.True(w.Elapsed.TotalSeconds < seconds, "never shown: " + text + "\n" + screen);
+            player.frame();
+        }
+        return screen;
+    }
+
+    // A new player named name, through the create form, on the table screen.
+    public void create(string name)
+    {
+        until("playercreateconfirmbtn");
+        run("type playernamefield " + name);
+        run("click playercreateconfirmbtn");
+        until("== table");
+    }
+
+    public user me
+    {
+        get { return server.state.users.Find(u => u.id == int.Parse(PlayerPrefs.GetString("PlayerID"))); }
+    }
+
+    public void Dispose()
+    {
+        server?.stop();
+        engine.reset();
+    }
+}
