@@ -54,6 +54,21 @@ public class game : IDisposable
         until("== table");
     }
 
+    // A player already known to the server and to this machine's PlayerPrefs, on the table screen.
+    public user returning(user u)
+    {
+        double now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        u.auth = "secret12";
+        u.routerhp = 2;
+        if (u.lastcollect == 0) u.lastcollect = now;
+        if (u.lastmoneycheck == 0) u.lastmoneycheck = now;
+        server.state.users.Add(u);
+        File.WriteAllText(prefs, "PlayerID\t" + u.id + "\npassword\tsecret12\n");
+        player = new player(prefs);
+        until("== table");
+        return u;
+    }
+
     public user me
     {
         get { return server.state.users.Find(u => u.id == int.Parse(PlayerPrefs.GetString("PlayerID"))); }

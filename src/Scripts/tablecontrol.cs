@@ -99,6 +99,7 @@ public class tablecontrol : MonoBehaviour
             money = a[0];
             double msfrompet = Convert.ToDouble(tcp.timestamp - lastcollect);
             double moneychangemsfrompet = Math.Floor(msfrompet * ((double)petsstats[equippedpet][3] / 60000d));
+            moneychangemsfrompet = Math.Min(moneychangemsfrompet, (double)petsstats[equippedpet][4]);
             lastcollect = a[1];
 
             moneychange.startmoney = moneyold + (tcp.timestamp - lastmoneycheck) * moneyspeed / 1000;

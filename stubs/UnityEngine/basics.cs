@@ -158,7 +158,9 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
+        float _alpha = 1f;
+
+        public float alpha { get { return _alpha; } set { _alpha = Math.Clamp(value, 0f, 1f); } }
     }
 }
 

@@ -56,9 +56,11 @@ public class player
         do frame(); while (w.Elapsed.TotalSeconds < seconds);
     }
 
-    // Runs one command and at least one frame after it; returns what it prints.
+    // Runs one command and at least one frame after it; returns what it prints. The frame before
+    // it starts what the last frame loaded, as Unity does before it takes input.
     public string run(string line)
     {
+        frame();
         string[] w = line.Trim().Split(' ');
         string output = string.Empty;
         GameObject g = w.Length > 1 ? find(w[1], w[0] == "click" ? typeof(Button) : w[0] == "slide" ? typeof(Slider) : typeof(Behaviour)) : null;
