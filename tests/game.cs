@@ -21,9 +21,12 @@ public class game : IDisposable
         player = new player(prefs);
     }
 
+    // Starts the server stand-in; a restarted one keeps the players it had.
     public void start(string version = "release1", bool down = false)
     {
+        state players = server?.state;
         server = new gameserver(null, version, down);
+        server.state = players ?? server.state;
         server.start();
     }
 
@@ -32,14 +35,14 @@ public class game : IDisposable
         return player.run(command);
     }
 
-    // Runs frames until the screen shows text; returns the screen.
-    public string until(string text, double seconds = 15)
+    // Runs frames until the screen shows text (or no longer does); returns the screen.
+    public string until(string text, double seconds = 15, bool shown = true)
     {
         Stopwatch w = Stopwatch.StartNew();
         string screen;
-        while (!(screen = player.look()).Contains(text))
+        while ((screen = player.look()).Contains(text) != shown)
         {
-            Assert.True(w.Elapsed.TotalSeconds < seconds, "never shown: " + text + "\n" + screen);
+            Assert.True(w.Elapsed.TotalSeconds < seconds, (shown ? "never shown: " : "still shown: ") + text + "\n" + screen);
             player.frame();
         }
         return screen;

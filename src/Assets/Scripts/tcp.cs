@@ -248,7 +248,6 @@ public class tcp : MonoBehaviour
                         break;
                     }
                 } while (connected == false);
-                checkerallowed = false;
                 yield return new WaitUntil(() => checkerallowed == true);
                 reload_user_data();
                 _eventsenabled = true;
