@@ -60,10 +60,7 @@ public class loadingtests
     public void returning_player_goes_straight_to_the_table()
     {
         using game g = new game();
-        g.server.state.users.Add(new user { id = 1, name = "Ann", auth = "secret12", routerhp = 2 });
-        File.WriteAllText(g.prefs, "PlayerID\t1\npassword\tsecret12\n");
-        g.player = new player(g.prefs);
-        g.until("== table");
+        g.returning(new user { id = 1, name = "Ann" });
         Assert.Equal("Ann", PlayerPrefs.GetString("name"));
     }
 
