@@ -30,6 +30,8 @@ public class game : IDisposable
         server.start();
     }
 
+    public static double now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
+
     public string run(string command)
     {
         return player.run(command);
@@ -60,7 +62,6 @@ public class game : IDisposable
     // A player already known to the server and to this machine's PlayerPrefs, on the table screen.
     public user returning(user u)
     {
-        double now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         u.auth = "secret12";
         u.routerhp = 2;
         if (u.lastcollect == 0) u.lastcollect = now;

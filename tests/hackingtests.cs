@@ -4,8 +4,6 @@ using Xunit;
 
 public class hackingtests
 {
-    static double now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
-
     static game players(params user[] others)
     {
         game g = new game();
@@ -110,7 +108,7 @@ public class hackingtests
     public void connections_show_an_attack_its_config_and_abort()
     {
         using game g = players(new user { id = 2, name = "Bob" });
-        g.server.state.connections.Add(new connection { id = 1, attacker = 1, defender = 2, firewall = 1000000, t = now, attservers = new[] { 2, 0, 0, 0, 0 } });
+        g.server.state.connections.Add(new connection { id = 1, attacker = 1, defender = 2, firewall = 1000000, t = game.now, attservers = new[] { 2, 0, 0, 0, 0 } });
         user u = g.returning(new user { id = 1, name = "Ann" });
         g.run("click computerbtn");
         g.run("click connectionsbtn");
@@ -141,7 +139,7 @@ public class hackingtests
     public void attacker_downloads_the_money()
     {
         using game g = players(new user { id = 2, name = "Bob", money = 1000 });
-        g.server.state.connections.Add(new connection { id = 1, attacker = 1, defender = 2, firewall = 1000, progress = 999, t = now, attservers = new[] { 1, 0, 0, 0, 0 } });
+        g.server.state.connections.Add(new connection { id = 1, attacker = 1, defender = 2, firewall = 1000, progress = 999, t = game.now, attservers = new[] { 1, 0, 0, 0, 0 } });
         user u = g.returning(new user { id = 1, name = "Ann" });
         g.run("click computerbtn");
         g.run("click connectionsbtn");
@@ -168,7 +166,7 @@ public class hackingtests
         using game g = players(new user { id = 2, name = "Bob" });
         g.server.state.connections.Add(new connection { id = 1, attacker = 2, defender = 1, phase = 1, firewall = 20 });
         g.server.state.connections.Add(new connection { id = 2, attacker = 2, defender = 1, phase = 2, result = 15 });
-        g.server.state.connections.Add(new connection { id = 3, attacker = 2, defender = 1, firewall = 1000000, t = now, attservers = new[] { 1, 0, 0, 0, 0 } });
+        g.server.state.connections.Add(new connection { id = 3, attacker = 2, defender = 1, firewall = 1000000, t = game.now, attservers = new[] { 1, 0, 0, 0, 0 } });
         g.returning(new user { id = 1, name = "Ann" });
         g.run("click computerbtn");
         g.run("click connectionsbtn");

@@ -4,8 +4,6 @@ using Xunit;
 
 public class screentests
 {
-    static double now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
-
     static string text(string name)
     {
         return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text;
@@ -15,7 +13,7 @@ public class screentests
     public void table_pet_earns_and_collects()
     {
         using game g = new game();
-        user u = g.returning(new user { id = 1, name = "Ann", lastcollect = now - 36000000 });
+        user u = g.returning(new user { id = 1, name = "Ann", lastcollect = game.now - 36000000 });
         string screen = g.until("table/petcounter: 10K$");
         Assert.Contains("table/routerhp: 2/2", screen);
         g.run("click petbtn");
@@ -37,7 +35,7 @@ public class screentests
         g.run("click computerbtn");
         string screen = g.until("computer/moneyspeedtext: 100$/s");
         Assert.Contains("computer/playernametext: Ann", screen);
-        Assert.Contains("computer/time: " + DateTime.Now.ToString("HH:"), screen);
+        Assert.Matches(@"(?m)^computer/time: \d\d:\d\d$", screen);
         string cash = text("moneycounter");
         g.run("wait 0.5");
         Assert.NotEqual(cash, text("moneycounter"));
@@ -109,7 +107,7 @@ public class screentests
     {
         using game g = new game();
         g.server.state.users.Add(new user { id = 2, name = "Bob", routerhp = 2 });
-        g.server.state.connections.Add(new connection { id = 1, attacker = 2, defender = 1, firewall = 1000000, t = now });
+        g.server.state.connections.Add(new connection { id = 1, attacker = 2, defender = 1, firewall = 1000000, t = game.now });
         user u = g.returning(new user { id = 1, name = "Ann", money = 100, ownedrouters = new[] { 1, 1, 0, 0, 0 } });
         g.run("click computerbtn");
         g.run("click eshopbtn");

@@ -35,10 +35,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject g = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject copy = copyof(g, parent);
-            if (original is GameObject) return (T)(Object)copy;
-            return (T)(Object)copy.components[g.components.IndexOf((Component)(Object)original)];
+            return (T)(Object)copyof((GameObject)(Object)original, parent);
         }
 
         static GameObject copyof(GameObject g, Transform parent)
