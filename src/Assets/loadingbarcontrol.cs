@@ -119,6 +119,7 @@ public class loadingbarcontrol : MonoBehaviour {
         playercreatecanvasgo.SetActive(false);
         logincanvasgo.SetActive(true);
         backbtn.onClick.AddListener(backbtne);
+        loginconfirmbtn.onClick.RemoveAllListeners();
         loginconfirmbtn.onClick.AddListener(() => {
             StartCoroutine(logwithpwd(loginnamefield.text, loginpwdfield.text));
          });
@@ -183,6 +184,7 @@ public class loadingbarcontrol : MonoBehaviour {
         try
         {
             NetworkStream stream = client.GetStream();
+            stream.ReadTimeout = 5000;
             stream.Write(Encoding.ASCII.GetBytes("get_status;"), 0, "get_status;".Length);
             Byte[] data = new Byte[256];
             Int32 bufferlength = 0;
@@ -234,6 +236,7 @@ public class loadingbarcontrol : MonoBehaviour {
         }
         catch (Exception e)
         {
+            client.Close();
             errortext.text = "Cannot connect to\n the server.";
             Debug.Log("E1");
             errortextgo.SetActive(true);
@@ -251,6 +254,7 @@ public class loadingbarcontrol : MonoBehaviour {
     {
         try
         {
+            tcp.stream.ReadTimeout = 5000;
             tcp.stream.Write(Encoding.ASCII.GetBytes("create_user:" + playername + ";"), 0, ("create_user:" + playername + ";").Length);
             Byte[] data = new Byte[256];
             Int32 bufferlength = 0;
@@ -326,6 +330,7 @@ public class loadingbarcontrol : MonoBehaviour {
         }
         try
         {
+            tcp.stream.ReadTimeout = 5000;
             tcp.stream.Write(Encoding.ASCII.GetBytes("log_in:" + name + ":" + pwd + ";"), 0, ("log_in:" + name + ":" + pwd + ";").Length);
             Byte[] data = new Byte[256];
             Int32 bufferlength = 0;
@@ -397,6 +402,7 @@ public class loadingbarcontrol : MonoBehaviour {
         id = PlayerPrefs.GetString("PlayerID");
         try
         {
+            tcp.stream.ReadTimeout = 5000;
             tcp.stream.Write(Encoding.ASCII.GetBytes("get_user_data:" + id +";"), 0, ("get_user_data:" + id + ";").Length);
             Byte[] data = new Byte[256];
             Int32 bufferlength = 0;
@@ -461,6 +467,7 @@ public class loadingbarcontrol : MonoBehaviour {
                         PlayerPrefs.SetString("lastmoneycheck", datainfo[13]);
                         PlayerPrefs.SetString("pwdset", datainfo[14]);
                         PlayerPrefs.Save();
+                        tcp.stream.ReadTimeout = System.Threading.Timeout.Infinite;
                         working = false;
                         break;
                     }

@@ -164,8 +164,8 @@ public class shopcontrol : MonoBehaviour
         ownedpets = PlayerPrefs.GetString("ownedpets");
         equippedpet = Convert.ToInt32(PlayerPrefs.GetString("equippedpet"));
         money = Double.Parse(PlayerPrefs.GetString("money").Replace(',', '.'), CultureInfo.InvariantCulture);
-        moneyspeed = Double.Parse(PlayerPrefs.GetString("moneyspeed"));
-        lastmoneycheck = Double.Parse(PlayerPrefs.GetString("lastmoneycheck"));
+        moneyspeed = Double.Parse(PlayerPrefs.GetString("moneyspeed"), CultureInfo.InvariantCulture);
+        lastmoneycheck = Double.Parse(PlayerPrefs.GetString("lastmoneycheck"), CultureInfo.InvariantCulture);
         if(moneyspeed == 0)
         {
             moneyupordown = 0;
@@ -230,9 +230,7 @@ public class shopcontrol : MonoBehaviour
         maxscroll = -(-275 * count + 550);
         for (int i = 0; i < count; i++)
         {
-            Instantiate(petprefab, petsrowstransform);
-            GameObject[] rowswithtag1 = GameObject.FindGameObjectsWithTag("pet_shop_row");
-            GameObject row = rowswithtag1[rowswithtag1.Length - 1];
+            GameObject row = Instantiate(petprefab, petsrowstransform);
             row.name = "petrow" + i.ToString();
             row.transform.Find("petname").GetComponent<Text>().text = (string)petsstats[i][0];
             row.transform.Find("petpreview").GetComponent<Animator>().runtimeAnimatorController = (RuntimeAnimatorController)petsstats[i][1];
@@ -344,9 +342,7 @@ public class shopcontrol : MonoBehaviour
         int i = 0;
         foreach (object[] server in serversstats)
         {
-            Instantiate(serverprefab, serversrowstransform);
-            GameObject[] rowswithtag1 = GameObject.FindGameObjectsWithTag("server_shop_row");
-            GameObject row = rowswithtag1[rowswithtag1.Length - 1];
+            GameObject row = Instantiate(serverprefab, serversrowstransform);
             row.name = "serverrow" + i.ToString();
 
             float positiony = -275 * i + 400 - 350;
@@ -483,6 +479,8 @@ public class shopcontrol : MonoBehaviour
                             string rowname = EventSystem.current.currentSelectedGameObject.transform.parent.name;
                             int rowid = Convert.ToInt32(rowname.Substring(9));
                             tcp.routertoequipid = rowid;
+                            routersrowstransform.parent.Find("routerwarning").Find("nobtn").GetComponent<Button>().onClick.RemoveAllListeners();
+                            routersrowstransform.parent.Find("routerwarning").Find("yesbtn").GetComponent<Button>().onClick.RemoveAllListeners();
                             routersrowstransform.parent.Find("routerwarning").Find("nobtn").GetComponent<Button>().onClick.AddListener(delegate
                             {
                                 EventSystem.current.currentSelectedGameObject.transform.parent.gameObject.SetActive(false);

@@ -94,6 +94,10 @@ public class tablecontrol : MonoBehaviour
         if (tcp.eventsenabled == true)
         { 
             double[] a = tcp.collect();
+            if (a == null)
+            {
+                return;
+            }
             double moneyold = money;
             Debug.Log(a[0]);
             money = a[0];
@@ -116,9 +120,9 @@ public class tablecontrol : MonoBehaviour
     {
         playername = PlayerPrefs.GetString("name");
         money = Double.Parse(PlayerPrefs.GetString("money").Replace(',', '.'), CultureInfo.InvariantCulture);
-        moneyspeed = Double.Parse(PlayerPrefs.GetString("moneyspeed"));
-        lastmoneycheck = Double.Parse(PlayerPrefs.GetString("lastmoneycheck"));
-        lastcollect = Double.Parse(PlayerPrefs.GetString("lastcollect"));
+        moneyspeed = Double.Parse(PlayerPrefs.GetString("moneyspeed"), CultureInfo.InvariantCulture);
+        lastmoneycheck = Double.Parse(PlayerPrefs.GetString("lastmoneycheck"), CultureInfo.InvariantCulture);
+        lastcollect = Double.Parse(PlayerPrefs.GetString("lastcollect"), CultureInfo.InvariantCulture);
         equippedpet = Convert.ToInt32(PlayerPrefs.GetString("equippedpet"));
     }
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using System.Globalization;
 
 
 public class connectionscontrol : MonoBehaviour
@@ -165,9 +166,9 @@ public class connectionscontrol : MonoBehaviour
                     {
                         a.transform.Find("downloadprogress").gameObject.SetActive(true);
                         a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().now =
-                            (double.Parse(t[4]) * ((tcp.timestamp - double.Parse(t[5])) / 1000));
+                            (double.Parse(t[4], CultureInfo.InvariantCulture) * ((tcp.timestamp - double.Parse(t[5], CultureInfo.InvariantCulture)) / 1000));
                         a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().change =
-                            (double.Parse(t[4]));
+                            (double.Parse(t[4], CultureInfo.InvariantCulture));
                         a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().end = "$";
                         a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().prefix = "Download:\n";
                         a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().enabled = true;
@@ -200,7 +201,7 @@ public class connectionscontrol : MonoBehaviour
                     {
                         a.transform.Find("disconnectprogress").gameObject.SetActive(true);
                         a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().now =
-                            (double.Parse(t[3]) / double.Parse(t[6]) * 1000) + double.Parse(t[7]) - tcp.timestamp;
+                            (double.Parse(t[3], CultureInfo.InvariantCulture) / double.Parse(t[6], CultureInfo.InvariantCulture) * 1000) + double.Parse(t[7], CultureInfo.InvariantCulture) - tcp.timestamp;
                         a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().change = -1000;
                         a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().special = 0;
                         a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().prefix =
@@ -212,7 +213,7 @@ public class connectionscontrol : MonoBehaviour
                 {
                     Debug.Log("end:" + connections[i]);
                     a.transform.Find("downloadprogress").gameObject.SetActive(true);
-                    if (double.Parse(t[2]) > -1)
+                    if (double.Parse(t[2], CultureInfo.InvariantCulture) > -1)
                     {
                         if (int.Parse(t[0].Substring(1)) > -1)
                         {
@@ -261,11 +262,11 @@ public class connectionscontrol : MonoBehaviour
 
                     if (int.Parse(t[0]) > -1)
                     {
-                        s = double.Parse(t[4]) - double.Parse(t[9]);
+                        s = double.Parse(t[4], CultureInfo.InvariantCulture) - double.Parse(t[9], CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        s = double.Parse(t[9]) - double.Parse(t[4]);
+                        s = double.Parse(t[9], CultureInfo.InvariantCulture) - double.Parse(t[4], CultureInfo.InvariantCulture);
                     }
 
                     Debug.Log(s);
@@ -275,8 +276,8 @@ public class connectionscontrol : MonoBehaviour
                     
                     a.transform.Find("speed").gameObject.GetComponent<Text>().text = tcp.numshort(s);
                     a.transform.Find("speed").gameObject.SetActive(true);
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().now =(float) ((double.Parse(t[7]) + s * (float)(tcp.timestamp - double.Parse(t[6])) / 1000) / double.Parse(t[5]) * 100.0);
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().change =(float) ((s) / double.Parse(t[5]) * 100.0);
+                    a.transform.Find("progress").gameObject.GetComponent<timer>().now =(float) ((double.Parse(t[7], CultureInfo.InvariantCulture) + s * (float)(tcp.timestamp - double.Parse(t[6], CultureInfo.InvariantCulture)) / 1000) / double.Parse(t[5], CultureInfo.InvariantCulture) * 100.0);
+                    a.transform.Find("progress").gameObject.GetComponent<timer>().change =(float) ((s) / double.Parse(t[5], CultureInfo.InvariantCulture) * 100.0);
                     a.transform.Find("progress").gameObject.GetComponent<timer>().end = "%";
                     a.transform.Find("progress").gameObject.GetComponent<timer>().special = 1;
                     a.transform.Find("progress").gameObject.SetActive(true);

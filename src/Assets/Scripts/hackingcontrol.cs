@@ -108,13 +108,17 @@ public class hackingcontrol : MonoBehaviour
         id = int.Parse(PlayerPrefs.GetString("PlayerID"));
         int s = int.Parse(PlayerPrefs.GetString("score"));
         usercatn = s / 150;
+        if (usercatn > 47)
+        {
+            usercatn = 47;
+        }
 
 
         StartCoroutine(load());
         catn = usercatn;
         double catstart = catn * 150;
         List<object[]> catusers = users
-            .Where(x => double.Parse(""+x[2]) >= catstart && double.Parse(""+x[2]) <= catstart + 150).ToList();
+            .Where(x => double.Parse(""+x[2]) >= catstart && double.Parse(""+x[2]) < catstart + 150).ToList();
         int c1 = catusers.FindIndex(x => int.Parse(""+x[0]) == id);
         float delty = -(125 * c1*-1 +400 - 75)+130;
         
@@ -200,9 +204,7 @@ public class hackingcontrol : MonoBehaviour
 
         for (i = 0; i < e; i++)
         {
-            Instantiate(prefab, userrows);
-            GameObject[] gos2 = GameObject.FindGameObjectsWithTag("user_row");
-            GameObject g = gos2[gos2.Length-1];
+            GameObject g = Instantiate(prefab, userrows);
             g.name = "row" + catusers[i][0];
             g.transform.Find("name").GetComponent<Text>().text = (string)catusers[i][1];
             g.transform.Find("score").GetComponent<Text>().text = Convert.ToString(catusers[i][2]);

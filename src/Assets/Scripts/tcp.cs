@@ -82,6 +82,7 @@ public class tcp : MonoBehaviour
         }
 
         working = true;
+        client.Close();
         client = new TcpClient();
         try
         {
@@ -98,15 +99,17 @@ public class tcp : MonoBehaviour
             waitingtime -= 0.25f;
         } while (working && waitingtime > 0.0f);
         int i;
+        bool authed = false;
 
         try
         {
             string password = PlayerPrefs.GetString("password");
             stream = client.GetStream();
+            stream.ReadTimeout = 5000;
             stream.Write(Encoding.ASCII.GetBytes("get_auth_key:" + logas + ";"), 0, ("get_auth_key:" + logas + ";").Length);
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 if (data.Length > 0)
                 {
                     fulldata += data;
@@ -133,12 +136,17 @@ public class tcp : MonoBehaviour
                     }
                     if (fulldata.IndexOf("OK;") == 0)
                     {
+                        authed = true;
                         break;
                     }
                     if (fulldata.IndexOf("USERNOTEXISTSERR;") == 0)
                     {
                         logas = -1;
                         stream.Write(Encoding.ASCII.GetBytes("get_auth_key:" + logas + ";"), 0, ("get_auth_key:" + logas + ";").Length);
+                    }
+                    else if (fulldata.IndexOf("auth:") != 0)
+                    {
+                        break;
                     }
                     fulldata = string.Empty;
                 }
@@ -147,13 +155,18 @@ public class tcp : MonoBehaviour
         {
 
         }
+        if (!authed)
+        {
+            connecting = false;
+            yield break;
+        }
         try
         {
             stream.Write(Encoding.ASCII.GetBytes("get_time;"), 0, 9);
             fulldata = string.Empty;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 if (data.Length > 0)
                 {
                     fulldata += data;
@@ -165,12 +178,13 @@ public class tcp : MonoBehaviour
                         int charpos = fulldata.IndexOf(';');
                         fulldata = fulldata.Substring(0, charpos);
                         timechange = Convert.ToDouble(fulldata.Split(':')[1]) - Math.Floor((DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds);
+                        _connected = true;
+                        stream.ReadTimeout = System.Threading.Timeout.Infinite;
                         break;
                     }
-                    fulldata = string.Empty;
+                    break;
                 }
             }
-            _connected = true;
 
             if (startChecker)
             {
@@ -291,7 +305,7 @@ public class tcp : MonoBehaviour
     }
     public double[] collect()
     {
-        double[] ev = new double[2];
+        double[] ev = null;
         try
         {
             NetworkStream stream = client.GetStream();
@@ -303,7 +317,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -312,11 +326,13 @@ public class tcp : MonoBehaviour
                         int charpos = fulldata.IndexOf(';');
                         fulldata = fulldata.Substring(0, charpos);
                         string[] ar11 = fulldata.Split(':');
+                        ev = new double[2];
                         ev[0] = double.Parse(ar11[1].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                         ev[1] = Convert.ToDouble(ar11[2]);
 
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -339,7 +355,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -352,6 +368,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -370,7 +387,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -381,6 +398,7 @@ public class tcp : MonoBehaviour
                         string[] ar11 = fulldata.Split(':');
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -400,7 +418,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 Debug.Log(fulldata);
                 if (data.IndexOf(';') != -1)
@@ -417,6 +435,7 @@ public class tcp : MonoBehaviour
                     {
                         Debug.Log(fulldata);
                     }
+                    break;
                 }
             }
         }
@@ -435,7 +454,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -448,6 +467,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -466,7 +486,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -479,6 +499,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -497,7 +518,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -510,6 +531,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -528,7 +550,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -541,6 +563,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -559,7 +582,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 Debug.Log(fulldata);
                 if (data.IndexOf(';') != -1)
@@ -573,6 +596,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -591,7 +615,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 Debug.Log(fulldata);
                 if (data.IndexOf(';') != -1)
@@ -611,6 +635,7 @@ public class tcp : MonoBehaviour
                     {
                         return -2;
                     }
+                    break;
                 }
             }
         }
@@ -630,7 +655,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -643,6 +668,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -661,7 +687,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -674,6 +700,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -692,7 +719,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -702,6 +729,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -720,7 +748,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -730,6 +758,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -748,7 +777,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -758,6 +787,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -776,7 +806,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -786,6 +816,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -804,7 +835,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -814,6 +845,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -832,7 +864,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -842,6 +874,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -860,7 +893,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -874,6 +907,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         return ar11[1];
                     }
+                    break;
                 }
             }
         }
@@ -894,7 +928,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -911,6 +945,7 @@ public class tcp : MonoBehaviour
                         }
                         break;
                     }
+                    break;
                 }
             }
         }
@@ -930,7 +965,7 @@ public class tcp : MonoBehaviour
             int i;
             while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
             {
-                data = System.Text.Encoding.ASCII.GetString(bytes);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
                 fulldata += data;
                 if (data.IndexOf(';') != -1)
                 {
@@ -959,6 +994,7 @@ public class tcp : MonoBehaviour
                         reload = true;
                         break;
                     }
+                    break;
                 }
             }
         }

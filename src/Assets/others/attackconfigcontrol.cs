@@ -159,7 +159,6 @@ public class attackconfigcontrol : MonoBehaviour {
 		}
 		GameObject tmpserver = Instantiate(server, tmp);
 		tmpserver.name = "server" + i;
-		++ownedcount;
 		sort(where);
 		tmpserver.gameObject.GetComponent<Image>().sprite = serverimgs[i];
 		

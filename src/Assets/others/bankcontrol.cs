@@ -86,10 +86,10 @@ public class bankcontrol : MonoBehaviour {
 			tcp.bank_withdraw(amount);
 		});
 		transform.Find("depositallbtn").GetComponent<Button>().onClick.AddListener(() => {
-			tcp.bank_deposit(Mathf.Floor((float)(cash + (tcp.timestamp - lastcashcheck) * cashspeed/1000 - Mathf.Abs((float)cashspeed) * 3)));
+			tcp.bank_deposit(Math.Floor(cash + (tcp.timestamp - lastcashcheck) * cashspeed/1000 - Math.Abs(cashspeed) * 3));
 		});
 		transform.Find("withdrawallbtn").GetComponent<Button>().onClick.AddListener(() => {
-			tcp.bank_withdraw(Mathf.Floor((float)bankmoney));
+			tcp.bank_withdraw(Math.Floor(bankmoney));
 		});
 		
 		amountbtn.onClick.AddListener(() => {
@@ -166,8 +166,8 @@ public class bankcontrol : MonoBehaviour {
 	void reload_user_data() {
 		bankmoney = double.Parse(PlayerPrefs.GetString("bankmoney").Replace(',', '.'), CultureInfo.InvariantCulture);
 		cash = double.Parse(PlayerPrefs.GetString("money").Replace(',', '.'), CultureInfo.InvariantCulture);
-		cashspeed = double.Parse(PlayerPrefs.GetString("moneyspeed"));
-		lastcashcheck = double.Parse(PlayerPrefs.GetString("lastmoneycheck"));
+		cashspeed = double.Parse(PlayerPrefs.GetString("moneyspeed"), CultureInfo.InvariantCulture);
+		lastcashcheck = double.Parse(PlayerPrefs.GetString("lastmoneycheck"), CultureInfo.InvariantCulture);
 		cashtext.now = cash + (tcp.timestamp - lastcashcheck) * cashspeed / 1000;
 		cashtext.special = -1;
 		cashtext.change = cashspeed;

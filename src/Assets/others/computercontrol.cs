@@ -78,11 +78,11 @@ public class computercontrol : MonoBehaviour {
 	void reload_user_data() {
 		playername = PlayerPrefs.GetString("name");
 		money = double.Parse(PlayerPrefs.GetString("money").Replace(',', '.'), CultureInfo.InvariantCulture);
-		moneyspeed = double.Parse(PlayerPrefs.GetString("moneyspeed"));
-		lastmoneycheck = double.Parse(PlayerPrefs.GetString("lastmoneycheck"));
+		moneyspeed = double.Parse(PlayerPrefs.GetString("moneyspeed"), CultureInfo.InvariantCulture);
+		lastmoneycheck = double.Parse(PlayerPrefs.GetString("lastmoneycheck"), CultureInfo.InvariantCulture);
 		Debug.Log(PlayerPrefs.GetString("money"));
 		Debug.Log(money);
-		lastcollect = double.Parse(PlayerPrefs.GetString("lastcollect"));
+		lastcollect = double.Parse(PlayerPrefs.GetString("lastcollect"), CultureInfo.InvariantCulture);
 		moneycounter.now = money + (tcp.timestamp - lastmoneycheck) * moneyspeed / 1000 ;
 		moneycounter.special = -1;
 		moneycounter.change = moneyspeed;
