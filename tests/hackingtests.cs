@@ -20,7 +20,7 @@ public class hackingtests
     {
         using game g = players(new user { id = 2, name = "Bob" }, new user { id = 3, name = "Cid", score = 250 },
             new user { id = 4, name = "Dan" }, new user { id = 5, name = "Eve" }, new user { id = 6, name = "Fay" }, new user { id = 7, name = "Gus" });
-        g.returning(new user { id = 1, name = "Ann", score = 200 });
+        user u = g.returning(new user { id = 1, name = "Ann", score = 200 });
         g.run("click computerbtn");
         g.run("click hackingbtn");
         string screen = g.until("row1/name: Ann");
@@ -46,6 +46,10 @@ public class hackingtests
         g.run("click upthreebtn");
         screen = g.until("catlabel: Category E-");
         Assert.DoesNotContain("row", screen);
+        u.score = 7500;
+        g.run("click backtocomputerbtn1");
+        g.run("click hackingbtn");
+        g.until("catlabel: Category 0+");
     }
 
     [Fact]

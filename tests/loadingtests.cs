@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -62,6 +63,20 @@ public class loadingtests
         using game g = new game();
         g.returning(new user { id = 1, name = "Ann" });
         Assert.Equal("Ann", PlayerPrefs.GetString("name"));
+    }
+
+    [Fact]
+    public void loading_gives_up_on_a_server_that_does_not_answer()
+    {
+        using game g = new game();
+        g.server.state.users.Add(new user { id = 1, name = "Ann", auth = "secret12", routerhp = 2 });
+        File.WriteAllText(g.prefs, "PlayerID\t1\npassword\tsecret12\n");
+        g.player = new player(g.prefs);
+        for (int n = 0; n < 2000 && GameObject.Find("tcp")?.GetComponent<tcp>().connected != true; n++) g.player.frame();
+        ManualResetEventSlim held = new ManualResetEventSlim();
+        new Thread(() => { lock (g.server.state) { held.Set(); Thread.Sleep(8000); } }) { IsBackground = true }.Start();
+        held.Wait();
+        g.until("errortext: Cannot connect to\\nthe server.", 20);
     }
 
     [Fact]

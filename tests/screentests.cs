@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -53,6 +56,27 @@ public class screentests
     }
 
     [Fact]
+    public void computer_reads_the_server_numbers_in_a_comma_culture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            using game g = new game();
+            g.returning(new user { id = 1, name = "Ann", moneyspeed = 12.5 });
+            g.run("click computerbtn");
+            g.until("computer/moneyspeedtext: 12,5$/s");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void eshop_sells_pets()
     {
         using game g = new game();
@@ -100,6 +124,11 @@ public class screentests
         g.run("click routerrow1/equipnewbtn");
         Assert.Equal(1, u.equippedrouter);
         Assert.Equal(5, u.routerhp);
+        g.server.state.users.Remove(u);
+        using Timer stop = new Timer(_ => g.server.stop(), null, 3000, Timeout.Infinite);
+        Stopwatch w = Stopwatch.StartNew();
+        g.run("click routerrow1/buybtn");
+        Assert.True(w.Elapsed.TotalSeconds < 2, "an error answer left the game waiting");
     }
 
     [Fact]
