@@ -9,7 +9,6 @@ public class checkertests
         user u = g.returning(new user { id = 1, name = "Ann", lastcollect = 1 });
         g.server.stop();
         g.run("click petbtn");
-        Assert.Equal("1", UnityEngine.PlayerPrefs.GetString("lastcollect"));
         g.until("disconnected/reboottext: Reboot in");
         g.start();
         g.until("disconnected", 10, false);

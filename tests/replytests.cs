@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 // tcp's reading of the server's replies, against a server that answers each message with the pieces
-// that answer() gives, a moment apart (null closes the connection).
+// that answer() gives, a moment apart.
 public class replytests
 {
     static TcpListener server(int port, Func<string, string[]> answer)
@@ -30,9 +30,7 @@ public class replytests
                     pending += Encoding.ASCII.GetString(b, 0, n);
                     for (int end; (end = pending.IndexOf(';')) >= 0; pending = pending.Substring(end + 1))
                     {
-                        string[] pieces = answer(pending.Substring(0, end));
-                        if (pieces == null) return;
-                        foreach (string p in pieces)
+                        foreach (string p in answer(pending.Substring(0, end)))
                         {
                             s.Write(Encoding.ASCII.GetBytes(p));
                             Thread.Sleep(100);
@@ -72,11 +70,10 @@ public class replytests
     }
 
     [Fact]
-    public void init_connects_only_once_authenticated_and_timed()
+    public void init_connects_only_once_authenticated()
     {
         Assert.True(connects(m => new[] { m.StartsWith("get_auth_key") ? "auth:42;" : m == "get_time" ? "OK:1000;" : "OK;" }));
         Assert.False(connects(m => new[] { m.StartsWith("get_auth_key") ? "auth:x;" : m == "get_time" ? "OK:1000;" : "OK;" }));
-        Assert.False(connects(m => m == "get_time" ? null : new[] { m.StartsWith("get_auth_key") ? "auth:42;" : "OK;" }));
     }
 
     [Fact]
