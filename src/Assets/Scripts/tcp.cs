@@ -305,7 +305,7 @@ public class tcp : MonoBehaviour
     }
     public double[] collect()
     {
-        double[] ev = null;
+        double[] collected = null;
         try
         {
             NetworkStream stream = client.GetStream();
@@ -325,10 +325,10 @@ public class tcp : MonoBehaviour
                     {
                         int charpos = fulldata.IndexOf(';');
                         fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
-                        ev = new double[2];
-                        ev[0] = double.Parse(ar11[1].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        ev[1] = Convert.ToDouble(ar11[2]);
+                        string[] datainfo = fulldata.Split(':');
+                        collected = new double[2];
+                        collected[0] = double.Parse(datainfo[1].Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
+                        collected[1] = Convert.ToDouble(datainfo[2]);
 
                         break;
                     }
@@ -340,7 +340,7 @@ public class tcp : MonoBehaviour
         {
 
         }
-        return ev;
+        return collected;
     }
     public void buy_pet(int petid)
     {
@@ -361,9 +361,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK:") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -393,9 +390,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         break;
                     }
                     break;
@@ -425,9 +419,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -460,9 +451,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -492,9 +480,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -524,9 +509,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -556,9 +538,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -589,9 +568,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -622,9 +598,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         return 0;
                     }
                     else if (fulldata.IndexOf("YOURPORTSFULL;") == 0)
@@ -661,9 +634,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -693,9 +663,6 @@ public class tcp : MonoBehaviour
                 {
                     if (fulldata.IndexOf("OK;") == 0)
                     {
-                        int charpos = fulldata.IndexOf(';');
-                        fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
                         break;
@@ -851,12 +818,12 @@ public class tcp : MonoBehaviour
         }
         catch { }
     }
-    public void bank_withdraw(double moneytodeposit)
+    public void bank_withdraw(double moneytowithdraw)
     {
         try
         {
             NetworkStream stream = client.GetStream();
-            stream.Write(Encoding.ASCII.GetBytes("bank_withdraw:" + id + ":" + moneytodeposit + ";"), 0, ("bank_withdraw:" + id + ":" + moneytodeposit + ";").Length);
+            stream.Write(Encoding.ASCII.GetBytes("bank_withdraw:" + id + ":" + moneytowithdraw + ";"), 0, ("bank_withdraw:" + id + ":" + moneytowithdraw + ";").Length);
             string fulldata = string.Empty;
             string data = string.Empty;
 
@@ -902,10 +869,10 @@ public class tcp : MonoBehaviour
                     {
                         int charpos = fulldata.IndexOf(';');
                         fulldata = fulldata.Substring(0, charpos);
-                        string[] ar11 = fulldata.Split(':');
+                        string[] datainfo = fulldata.Split(':');
                         reload_user_data();
                         reload = true;
-                        return ar11[1];
+                        return datainfo[1];
                     }
                     break;
                 }
@@ -916,7 +883,7 @@ public class tcp : MonoBehaviour
     }
     public List<object[]> get_user_list()
     {
-        List<object[]> ab = new List<object[]>();
+        List<object[]> users = new List<object[]>();
         try
         {
             NetworkStream stream = client.GetStream();
@@ -936,12 +903,12 @@ public class tcp : MonoBehaviour
                     {
                         fulldata = fulldata.Split(';')[0];
                         fulldata = fulldata.Split('!')[1];
-                        string[] ar11 = fulldata.Split('+');
-                        foreach (string s in ar11)
+                        string[] rows = fulldata.Split('+');
+                        foreach (string s in rows)
                         {
-                            string[] ar12 = s.Split(':');
-                            object[] ar13 = { Convert.ToInt32(ar12[0]), ar12[1], Convert.ToDouble(ar12[2]) };
-                            ab.Add(ar13);
+                            string[] datainfo = s.Split(':');
+                            object[] user = { Convert.ToInt32(datainfo[0]), datainfo[1], Convert.ToDouble(datainfo[2]) };
+                            users.Add(user);
                         }
                         break;
                     }
@@ -950,7 +917,7 @@ public class tcp : MonoBehaviour
             }
         }
         catch { }
-        return ab;
+        return users;
     }
     public void reload_user_data()
     {
@@ -972,23 +939,23 @@ public class tcp : MonoBehaviour
                     if (fulldata.IndexOf("OK:") == 0)
                     {
                         int charpos = fulldata.IndexOf(';');
-                        string fdt = fulldata.Substring(3, charpos - 3);
-                        string[] ar11 = fdt.Split(':');
-                        PlayerPrefs.SetString("name", ar11[0]);
-                        PlayerPrefs.SetString("money", ar11[1]);
-                        PlayerPrefs.SetString("lastcollect", ar11[2]);
-                        PlayerPrefs.SetString("ownedpets", ar11[3]);
-                        PlayerPrefs.SetString("equippedpet", ar11[4]);
-                        PlayerPrefs.SetString("ownedservers", ar11[5]);
-                        PlayerPrefs.SetString("ownedrouters", ar11[6]);
-                        PlayerPrefs.SetString("equippedrouter", ar11[7]);
-                        PlayerPrefs.SetString("connections", ar11[8]);
-                        PlayerPrefs.SetString("routerhp", ar11[9]);
-                        PlayerPrefs.SetString("bankmoney", ar11[10]);
-                        PlayerPrefs.SetString("score", ar11[11]);
-                        PlayerPrefs.SetString("moneyspeed", ar11[12]);
-                        PlayerPrefs.SetString("lastmoneycheck", ar11[13]);
-                        PlayerPrefs.SetString("pwdset", ar11[14]);
+                        string datastr = fulldata.Substring(3, charpos - 3);
+                        string[] datainfo = datastr.Split(':');
+                        PlayerPrefs.SetString("name", datainfo[0]);
+                        PlayerPrefs.SetString("money", datainfo[1]);
+                        PlayerPrefs.SetString("lastcollect", datainfo[2]);
+                        PlayerPrefs.SetString("ownedpets", datainfo[3]);
+                        PlayerPrefs.SetString("equippedpet", datainfo[4]);
+                        PlayerPrefs.SetString("ownedservers", datainfo[5]);
+                        PlayerPrefs.SetString("ownedrouters", datainfo[6]);
+                        PlayerPrefs.SetString("equippedrouter", datainfo[7]);
+                        PlayerPrefs.SetString("connections", datainfo[8]);
+                        PlayerPrefs.SetString("routerhp", datainfo[9]);
+                        PlayerPrefs.SetString("bankmoney", datainfo[10]);
+                        PlayerPrefs.SetString("score", datainfo[11]);
+                        PlayerPrefs.SetString("moneyspeed", datainfo[12]);
+                        PlayerPrefs.SetString("lastmoneycheck", datainfo[13]);
+                        PlayerPrefs.SetString("pwdset", datainfo[14]);
                         PlayerPrefs.Save();
                         working = false;
                         reload = true;
@@ -1003,36 +970,35 @@ public class tcp : MonoBehaviour
 
     private string get_auth(double keyraw, string text)
     {
-        string f0 = string.Empty;
-        double dk = (keyraw + 1.0) / 1000000;
+        double key = (keyraw + 1.0) / 1000000;
 
-        string qw = string.Empty;
+        string auth = string.Empty;
         foreach (char c in text)
         {
             int ccode = Convert.ToInt32(c);
-            double sa = Math.Pow((Math.Sin((Math.Tan(ccode / 256f * 3.141592653589793 * dk)))), 2);
-            string sf = (sa * 1e24f).ToString("F0");
-            bool sd = false;
-            int da = 0;
-            foreach (char q in sf)
+            double value = Math.Pow((Math.Sin((Math.Tan(ccode / 256f * Math.PI * key)))), 2);
+            string digits = (value * 1e24f).ToString("F0");
+            bool started = false;
+            int digitsleft = 0;
+            foreach (char q in digits)
             {
-                if (q != 0 && sd == false)
+                if (q != 0 && started == false)
                 {
-                    da = Convert.ToInt32(Convert.ToString(q)) + 5;
-                    sd = true;
+                    digitsleft = Convert.ToInt32(Convert.ToString(q)) + 5;
+                    started = true;
                 }
-                if (sd == true)
+                if (started == true)
                 {
-                    da--;
-                    qw += q;
+                    digitsleft--;
+                    auth += q;
                 }
-                if (da == 0)
+                if (digitsleft == 0)
                 {
                     break;
                 }
             }
         }
-        return qw;
+        return auth;
     }
 
     public string numshort(double n)
