@@ -78,29 +78,29 @@ public class shopcontrol : MonoBehaviour
             }
             if(Input.GetMouseButton(0))
             {
-                float yOld = Input.mousePosition.y - starty;
-                if(scroll + yOld < 0)
+                float delty = Input.mousePosition.y - starty;
+                if(scroll + delty < 0)
                 {
-                    yOld = -scroll;
+                    delty = -scroll;
                 }
-                if(scroll + yOld > maxscroll)
+                if(scroll + delty > maxscroll)
                 {
-                    yOld = maxscroll - scroll;
+                    delty = maxscroll - scroll;
                 }
-                scroll = scroll + yOld;
+                scroll = scroll + delty;
                 switch (selected)
                 {
                     case 0:
                         RectTransform petsrows = petsrowstransform.gameObject.GetComponent<RectTransform>();
-                        petsrows.localPosition += new Vector3(0, yOld, 0);
+                        petsrows.localPosition += new Vector3(0, delty, 0);
                         break;
                     case 1:
                         RectTransform serversrows = serversrowstransform.gameObject.GetComponent<RectTransform>();
-                        serversrows.localPosition += new Vector3(0, yOld, 0);
+                        serversrows.localPosition += new Vector3(0, delty, 0);
                         break;
                     case 2:
                         RectTransform routersrows = routersrowstransform.gameObject.GetComponent<RectTransform>();
-                        routersrows.localPosition += new Vector3(0, yOld, 0);
+                        routersrows.localPosition += new Vector3(0, delty, 0);
                         break;
                 }
                 starty = Input.mousePosition.y;
@@ -452,7 +452,6 @@ public class shopcontrol : MonoBehaviour
             
             row.transform.Find("firewalltext").gameObject.GetComponent<Text>().text = "Firewall:\n" + tcp.numshort((double)routersstats[i][1]) + "B";
             row.transform.Find("downloadtext").gameObject.GetComponent<Text>().text = "Download:\n" + tcp.numshort((double)routersstats[i][3]) + "B/s";
-            row.transform.Find("downloadtext").gameObject.GetComponent<Text>().text = "Download:\n" + tcp.numshort((double)routersstats[i][3]) + "B/s";
             row.transform.Find("hptext").gameObject.GetComponent<Text>().text = "HP:" + tcp.numshort((double)routersstats[i][4]);
             row.transform.Find("routername").gameObject.GetComponent<Text>().text = "" + routersstats[i][0];
             row.transform.Find("routerpreview").gameObject.GetComponent<Image>().sprite = routersimgs[i];
@@ -468,7 +467,7 @@ public class shopcontrol : MonoBehaviour
             }
             else
             {
-                row.transform.Find("ownedtext").gameObject.GetComponent<Text>().text = "Owned: " + tcp.numshort((int)ownedrouters[i]);
+                row.transform.Find("ownedtext").gameObject.GetComponent<Text>().text = "Owned: " + tcp.numshort(ownedrouters[i]);
                 if (ownedrouters[i] > 0)
                 {
                     row.transform.Find("equipnewbtn").transform.gameObject.SetActive(true);
