@@ -118,9 +118,9 @@ public class hackingcontrol : MonoBehaviour
         catn = usercatn;
         double catstart = catn * 150;
         List<object[]> catusers = users
-            .Where(x => double.Parse(""+x[2]) >= catstart && double.Parse(""+x[2]) < catstart + 150).ToList();
-        int c1 = catusers.FindIndex(x => int.Parse(""+x[0]) == id);
-        float delty = -(125 * c1*-1 +400 - 75)+130;
+            .Where(x => (double)x[2] >= catstart && (double)x[2] < catstart + 150).ToList();
+        int userindex = catusers.FindIndex(x => (int)x[0] == id);
+        float delty = -(125 * userindex*-1 +400 - 75)+130;
         
         draw_rows();
 
@@ -199,10 +199,10 @@ public class hackingcontrol : MonoBehaviour
         }
         double catstart = catn * 150;
         List<object[]> catusers = users
-            .Where(x => double.Parse(""+x[2]) >= catstart && double.Parse(""+x[2]) < catstart + 150).ToList();
-        float e = catusers.Count();
+            .Where(x => (double)x[2] >= catstart && (double)x[2] < catstart + 150).ToList();
+        float count = catusers.Count();
 
-        for (i = 0; i < e; i++)
+        for (i = 0; i < count; i++)
         {
             GameObject g = Instantiate(prefab, userrows);
             g.name = "row" + catusers[i][0];
@@ -211,7 +211,7 @@ public class hackingcontrol : MonoBehaviour
             g.transform.Find("globalrank").GetComponent<Text>().text =
                 "#" + (users.FindIndex(x => x[0] == catusers[i][0]) + 1);
             g.transform.Find("catrank").GetComponent<Text>().text = "#" + (i + 1);
-            Debug.Log(id+"=="+(int)catusers[i][0]);
+            Debug.Log(id+"=="+catusers[i][0]);
             if (id == (int) catusers[i][0] || catn < usercatn)
                 g.transform.Find("attackbtn").gameObject.SetActive(false);
             if (id == (int) catusers[i][0])
@@ -257,7 +257,7 @@ public class hackingcontrol : MonoBehaviour
             RectTransform rect = g.GetComponent<RectTransform>();
             rect.localPosition = new Vector3(0f, deltpos, 0f);
         }
-        maxscroll = -(125 * (e-1) *-1 +400- 75);
+        maxscroll = -(125 * (count-1) *-1 +400- 75);
         if (maxscroll < 0)
         {
             maxscroll = 0f;
