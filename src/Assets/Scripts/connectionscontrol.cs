@@ -81,14 +81,14 @@ public class connectionscontrol : MonoBehaviour
             Destroy(connectionstransform.GetChild(i).gameObject);
         }
 
-        int r = int.Parse(""+tcp.routersstats[int.Parse(PlayerPrefs.GetString("equippedrouter"))][4]);
-        if (r < connections.Length)
+        int ports = (int)(double)tcp.routersstats[int.Parse(PlayerPrefs.GetString("equippedrouter"))][4];
+        if (ports < connections.Length)
         {
-            r = connections.Length;
+            ports = connections.Length;
         }
 
-        maxscroll = r/2;
-        if (r % 2 > 0)
+        maxscroll = ports/2;
+        if (ports % 2 > 0)
         {
             maxscroll++;
         }
@@ -96,37 +96,37 @@ public class connectionscontrol : MonoBehaviour
         maxscroll *= 225;
         maxscroll -= 775;
         Debug.Log(maxscroll);
-        if (maxscroll < 0+26f)
+        if (maxscroll < 26f)
         {
             maxscroll = 0f;
         }
 
-        for (int i = 0; i < r; i++)
+        for (int i = 0; i < ports; i++)
         {
-            GameObject a =  Instantiate(connectionrow, connectionstransform);
+            GameObject row =  Instantiate(connectionrow, connectionstransform);
             if (i % 2 == 0)
             {
-                a.gameObject.GetComponent<RectTransform>().localPosition = new Vector3(-300f, i/2 * -225 + 275, 0f);
+                row.GetComponent<RectTransform>().localPosition = new Vector3(-300f, i/2 * -225 + 275, 0f);
             }
             else
             {
-                a.gameObject.GetComponent<RectTransform>().localPosition = new Vector3(300f, i/2 * -225 + 275, 0f);
+                row.GetComponent<RectTransform>().localPosition = new Vector3(300f, i/2 * -225 + 275, 0f);
             }
 
             if (i < connections.Length)
             {
                 Debug.Log(connections[i]);
-                string[] t = connections[i].Split('/');
-                a.name = "connection" + t[0];
-                if (t[0].StartsWith("D"))
+                string[] connection = connections[i].Split('/');
+                row.name = "connection" + connection[0];
+                if (connection[0].StartsWith("D"))
                 {
                     Debug.Log("douwnload:" + connections[i]);
-                    if (int.Parse(t[0].Substring(1)) > -1)
+                    if (int.Parse(connection[0].Substring(1)) > -1)
                     {
-                        a.transform.Find("out").gameObject.SetActive(true);
+                        row.transform.Find("out").gameObject.SetActive(true);
                         
-                    a.transform.Find("endnowbtn").gameObject.SetActive(true);
-                    a.transform.Find("endnowbtn").GetComponent<Button>().onClick.AddListener(()=>
+                    row.transform.Find("endnowbtn").gameObject.SetActive(true);
+                    row.transform.Find("endnowbtn").GetComponent<Button>().onClick.AddListener(()=>
                     {
                         int conid =
                             int.Parse(
@@ -137,15 +137,15 @@ public class connectionscontrol : MonoBehaviour
                     }
                     else
                     {
-                        a.transform.Find("in").gameObject.SetActive(true);
+                        row.transform.Find("in").gameObject.SetActive(true);
                     }
-                    if (t[4] == "-1")
+                    if (connection[4] == "-1")
                     {
-                        if (int.Parse(t[0].Substring(1)) > -1)
+                        if (int.Parse(connection[0].Substring(1)) > -1)
                         {
-                            a.transform.Find("startdownload").gameObject.SetActive(true);
-                            Debug.Log(a.transform.Find("startdownload").gameObject.GetComponent<Button>().interactable);
-                            a.transform.Find("startdownload").gameObject.GetComponent<Button>().onClick.AddListener(()=>
+                            row.transform.Find("startdownload").gameObject.SetActive(true);
+                            Debug.Log(row.transform.Find("startdownload").gameObject.GetComponent<Button>().interactable);
+                            row.transform.Find("startdownload").gameObject.GetComponent<Button>().onClick.AddListener(()=>
                             {
                                 int conid =
                                     int.Parse(
@@ -157,30 +157,30 @@ public class connectionscontrol : MonoBehaviour
                         }
                         else
                         {
-                            a.transform.Find("downloadprogress").gameObject.SetActive(true);
-                            a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text =
+                            row.transform.Find("downloadprogress").gameObject.SetActive(true);
+                            row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text =
                                 "Download:\nNOT STARTED";
                         }
                     }
                     else
                     {
-                        a.transform.Find("downloadprogress").gameObject.SetActive(true);
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().now =
-                            (double.Parse(t[4], CultureInfo.InvariantCulture) * ((tcp.timestamp - double.Parse(t[5], CultureInfo.InvariantCulture)) / 1000));
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().change =
-                            (double.Parse(t[4], CultureInfo.InvariantCulture));
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().end = "$";
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().prefix = "Download:\n";
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<timer>().enabled = true;
+                        row.transform.Find("downloadprogress").gameObject.SetActive(true);
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<timer>().now =
+                            (double.Parse(connection[4], CultureInfo.InvariantCulture) * ((tcp.timestamp - double.Parse(connection[5], CultureInfo.InvariantCulture)) / 1000));
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<timer>().change =
+                            (double.Parse(connection[4], CultureInfo.InvariantCulture));
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<timer>().end = "$";
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<timer>().prefix = "Download:\n";
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<timer>().enabled = true;
                     }
 
-                    if (t[6] == "-1")
+                    if (connection[6] == "-1")
                     {
-                        if (int.Parse(t[0].Substring(1)) < 0)
+                        if (int.Parse(connection[0].Substring(1)) < 0)
                         {
-                            a.transform.Find("startdisconnect").gameObject.SetActive(true);
-                            Debug.Log(a.transform.Find("startdisconnect").gameObject.GetComponent<Button>().interactable);
-                            a.transform.Find("startdisconnect").gameObject.GetComponent<Button>().onClick.AddListener(()=>
+                            row.transform.Find("startdisconnect").gameObject.SetActive(true);
+                            Debug.Log(row.transform.Find("startdisconnect").gameObject.GetComponent<Button>().interactable);
+                            row.transform.Find("startdisconnect").gameObject.GetComponent<Button>().onClick.AddListener(()=>
                             {
                                 int conid =
                                     int.Parse(
@@ -192,50 +192,50 @@ public class connectionscontrol : MonoBehaviour
                         }
                         else
                         {
-                            a.transform.Find("disconnectprogress").gameObject.SetActive(true);
-                            a.transform.Find("disconnectprogress").gameObject.GetComponent<Text>().text =
+                            row.transform.Find("disconnectprogress").gameObject.SetActive(true);
+                            row.transform.Find("disconnectprogress").gameObject.GetComponent<Text>().text =
                                 "Disconnect:\nNOT STARTED";
                         }
                     }
                     else
                     {
-                        a.transform.Find("disconnectprogress").gameObject.SetActive(true);
-                        a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().now =
-                            (double.Parse(t[3], CultureInfo.InvariantCulture) / double.Parse(t[6], CultureInfo.InvariantCulture) * 1000) + double.Parse(t[7], CultureInfo.InvariantCulture) - tcp.timestamp;
-                        a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().change = -1000;
-                        a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().special = 0;
-                        a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().prefix =
+                        row.transform.Find("disconnectprogress").gameObject.SetActive(true);
+                        row.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().now =
+                            (double.Parse(connection[3], CultureInfo.InvariantCulture) / double.Parse(connection[6], CultureInfo.InvariantCulture) * 1000) + double.Parse(connection[7], CultureInfo.InvariantCulture) - tcp.timestamp;
+                        row.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().change = -1000;
+                        row.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().special = 0;
+                        row.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().prefix =
                             "Disconnect:\n";
-                        a.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().enabled = true;
+                        row.transform.Find("disconnectprogress").gameObject.GetComponent<timer>().enabled = true;
                     }
                 }
-                else if (t[0].StartsWith("E"))
+                else if (connection[0].StartsWith("E"))
                 {
                     Debug.Log("end:" + connections[i]);
-                    a.transform.Find("downloadprogress").gameObject.SetActive(true);
-                    if (double.Parse(t[2], CultureInfo.InvariantCulture) > -1)
+                    row.transform.Find("downloadprogress").gameObject.SetActive(true);
+                    if (double.Parse(connection[2], CultureInfo.InvariantCulture) > -1)
                     {
-                        if (int.Parse(t[0].Substring(1)) > -1)
+                        if (int.Parse(connection[0].Substring(1)) > -1)
                         {
-                            a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = t[2] + "$";
+                            row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = connection[2] + "$";
                         }
                         else
                         {
-                            a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "-" + t[2]+ "$";
-                            a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().color = new Color32(242, 9, 9, 255);
+                            row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "-" + connection[2]+ "$";
+                            row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().color = new Color32(242, 9, 9, 255);
                         }
                     }
-                    else if(t[2] == "-1")
+                    else if(connection[2] == "-1")
                     {
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "Failed";
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "Failed";
                     }
                     else
                     {
-                        a.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "Aborted";
+                        row.transform.Find("downloadprogress").gameObject.GetComponent<Text>().text = "Aborted";
                     }
 
-                    a.transform.Find("endok").gameObject.SetActive(true);
-                    a.transform.Find("endok").gameObject.GetComponent<Button>().onClick.AddListener(() =>
+                    row.transform.Find("endok").gameObject.SetActive(true);
+                    row.transform.Find("endok").gameObject.GetComponent<Button>().onClick.AddListener(() =>
                     {
                         int conid =
                             int.Parse(
@@ -247,53 +247,53 @@ public class connectionscontrol : MonoBehaviour
                 else
                 {
                     Debug.Log("else:"+connections[i]);
-                    Debug.Log(t[0]);
-                    double s = 0;
-                    if (int.Parse(t[0]) > -1)
+                    Debug.Log(connection[0]);
+                    double speed = 0;
+                    if (int.Parse(connection[0]) > -1)
                     {
-                        a.transform.Find("out").gameObject.SetActive(true);
+                        row.transform.Find("out").gameObject.SetActive(true);
                         
                     }
                     else
                     {
                         
-                        a.transform.Find("in").gameObject.SetActive(true);
+                        row.transform.Find("in").gameObject.SetActive(true);
                     }
 
-                    if (int.Parse(t[0]) > -1)
+                    if (int.Parse(connection[0]) > -1)
                     {
-                        s = double.Parse(t[4], CultureInfo.InvariantCulture) - double.Parse(t[9], CultureInfo.InvariantCulture);
+                        speed = double.Parse(connection[4], CultureInfo.InvariantCulture) - double.Parse(connection[9], CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        s = double.Parse(t[9], CultureInfo.InvariantCulture) - double.Parse(t[4], CultureInfo.InvariantCulture);
+                        speed = double.Parse(connection[9], CultureInfo.InvariantCulture) - double.Parse(connection[4], CultureInfo.InvariantCulture);
                     }
 
-                    Debug.Log(s);
+                    Debug.Log(speed);
                     
-                    a.transform.Find("name").gameObject.SetActive(true);
-                    a.transform.Find("name").gameObject.GetComponent<Text>().text = tcp.get_other_user_data(int.Parse(t[1]));
+                    row.transform.Find("name").gameObject.SetActive(true);
+                    row.transform.Find("name").gameObject.GetComponent<Text>().text = tcp.get_other_user_data(int.Parse(connection[1]));
                     
-                    a.transform.Find("speed").gameObject.GetComponent<Text>().text = tcp.numshort(s);
-                    a.transform.Find("speed").gameObject.SetActive(true);
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().now =(float) ((double.Parse(t[7], CultureInfo.InvariantCulture) + s * (float)(tcp.timestamp - double.Parse(t[6], CultureInfo.InvariantCulture)) / 1000) / double.Parse(t[5], CultureInfo.InvariantCulture) * 100.0);
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().change =(float) ((s) / double.Parse(t[5], CultureInfo.InvariantCulture) * 100.0);
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().end = "%";
-                    a.transform.Find("progress").gameObject.GetComponent<timer>().special = 1;
-                    a.transform.Find("progress").gameObject.SetActive(true);
+                    row.transform.Find("speed").gameObject.GetComponent<Text>().text = tcp.numshort(speed);
+                    row.transform.Find("speed").gameObject.SetActive(true);
+                    row.transform.Find("progress").gameObject.GetComponent<timer>().now =(float) ((double.Parse(connection[7], CultureInfo.InvariantCulture) + speed * (float)(tcp.timestamp - double.Parse(connection[6], CultureInfo.InvariantCulture)) / 1000) / double.Parse(connection[5], CultureInfo.InvariantCulture) * 100.0);
+                    row.transform.Find("progress").gameObject.GetComponent<timer>().change =(float) ((speed) / double.Parse(connection[5], CultureInfo.InvariantCulture) * 100.0);
+                    row.transform.Find("progress").gameObject.GetComponent<timer>().end = "%";
+                    row.transform.Find("progress").gameObject.GetComponent<timer>().special = 1;
+                    row.transform.Find("progress").gameObject.SetActive(true);
 
-                    a.transform.Find("configbtn").gameObject.GetComponent<Button>().onClick.AddListener(() =>
+                    row.transform.Find("configbtn").gameObject.GetComponent<Button>().onClick.AddListener(() =>
                     {
                         tcp.attackon = int.Parse(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform
                             .parent.name.Substring(10));
                         tcp.startorconfig = 1;
                         SceneManager.LoadScene("attackconfig");
                     });
-                    a.transform.Find("configbtn").gameObject.SetActive(true);
+                    row.transform.Find("configbtn").gameObject.SetActive(true);
                     
-                    if (int.Parse(t[0]) > -1)
+                    if (int.Parse(connection[0]) > -1)
                     {
-                        a.transform.Find("abortbtn").gameObject.GetComponent<Button>().onClick.AddListener(() =>
+                        row.transform.Find("abortbtn").gameObject.GetComponent<Button>().onClick.AddListener(() =>
                         {
                             int conid =
                                 int.Parse(
@@ -301,13 +301,13 @@ public class connectionscontrol : MonoBehaviour
                                         .parent.name.Substring(10));
                             tcp.abort_connection(conid);
                         });
-                        a.transform.Find("abortbtn").gameObject.SetActive(true);
+                        row.transform.Find("abortbtn").gameObject.SetActive(true);
                     }
                 }
             }
             else
             {
-                a.transform.Find("portfree").gameObject.SetActive(true);
+                row.transform.Find("portfree").gameObject.SetActive(true);
             }
         }
     }
