@@ -37,7 +37,7 @@ public class loadingbarcontrol : MonoBehaviour {
     public InputField loginnamefield;
     public InputField loginpwdfield;
 
-    private bool comepleted = false;
+    private bool completed = false;
     private float lastpercentage = 0.0f;
     private bool working = false;
     public String server = "203.0.113.10";
@@ -58,29 +58,29 @@ public class loadingbarcontrol : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        if (!comepleted && !working)
+        if (!completed && !working)
         {
             bar.sizeDelta = new Vector2(width, 100);
-            float percetage = (width - 100) / 13;
-            text.text = Mathf.Round(percetage) + "%";
-            if (percetage > 20 && lastpercentage < 20)
+            float percentage = (width - 100) / 13;
+            text.text = Mathf.Round(percentage) + "%";
+            if (percentage > 20 && lastpercentage < 20)
             {
                 lastpercentage = 20.0f;
                 StartCoroutine("checkInternet");
             }
-            else if (percetage > 40 && lastpercentage < 40)
+            else if (percentage > 40 && lastpercentage < 40)
             {
                 lastpercentage = 40.0f;
                 working = true;
                 StartCoroutine("getinfo");
             }
-            else if (percetage > 60 && lastpercentage < 60)
+            else if (percentage > 60 && lastpercentage < 60)
             {
                 lastpercentage = 60.0f;
                 working = true;
                 StartCoroutine("ConnectToServer");
             }
-            else if (percetage > 80 && lastpercentage < 80)
+            else if (percentage > 80 && lastpercentage < 80)
             {
                 lastpercentage = 80.0f;
                 working = true;
@@ -102,7 +102,7 @@ public class loadingbarcontrol : MonoBehaviour {
             width += UnityEngine.Random.Range(0, 20);
             if (width >= 1400)
             {
-                comepleted = true;
+                completed = true;
                 text.text = "100%";
             }
         }
@@ -449,8 +449,8 @@ public class loadingbarcontrol : MonoBehaviour {
                     {
                         int first = whole.IndexOf(';');
                         Debug.Log(whole);
-                        string datasstr = whole.Substring(3, first - 3);
-                        String[] datainfo = datasstr.Split(':');
+                        string datastr = whole.Substring(3, first - 3);
+                        String[] datainfo = datastr.Split(':');
                         PlayerPrefs.SetString("name", datainfo[0]);
                         PlayerPrefs.SetString("money", datainfo[1]);
                         PlayerPrefs.SetString("lastcollect", datainfo[2]);
