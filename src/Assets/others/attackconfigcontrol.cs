@@ -18,7 +18,7 @@ public class attackconfigcontrol : MonoBehaviour {
 	int equippedcount;
 	int ownedcount;
 	string[] connections;
-	string[] connnection;
+	string[] connection;
 	tcp tcp;
 	object[][] serversstats;
 	int opid;
@@ -46,10 +46,10 @@ public class attackconfigcontrol : MonoBehaviour {
 		equipped = new int[serversstats.Length];
 		if (startorconfig == 1) {
 			for(int i = 0; i < connections.Length; ++i) if (connections[i].StartsWith(opid + "/")) {
-				connnection = connections[i].Split(new char[] {'/'});
+				connection = connections[i].Split(new char[] {'/'});
 				break;
 			}
-			string[] tmpservers = connnection[3].Split(new char[] {'!'});
+			string[] tmpservers = connection[3].Split(new char[] {'!'});
 			for (int i = 0; i < tmpservers.Length; ++i) equipped[i] = int.Parse(tmpservers[i]);
 			Debug.Log(equipped);
 		}
@@ -100,10 +100,10 @@ public class attackconfigcontrol : MonoBehaviour {
 			}
 
 			if (Input.GetMouseButton(0)){
-				float newval = Input.mousePosition.y - starty;
-				if (scroll[scrollselected] + newval < 0) newval = -scroll[scrollselected];
-				if (scroll[scrollselected] + newval > maxscroll[scrollselected]) newval = maxscroll[scrollselected] - scroll[scrollselected];
-				scroll[scrollselected] += newval;
+				float delty = Input.mousePosition.y - starty;
+				if (scroll[scrollselected] + delty < 0) delty = -scroll[scrollselected];
+				if (scroll[scrollselected] + delty > maxscroll[scrollselected]) delty = maxscroll[scrollselected] - scroll[scrollselected];
+				scroll[scrollselected] += delty;
 				if (scrollselected == 0) {
 					ownedtransform.gameObject.GetComponent<RectTransform>().localPosition = new Vector3(0, scroll[scrollselected], 0);
 				} else {
@@ -133,19 +133,19 @@ public class attackconfigcontrol : MonoBehaviour {
 		} else { //EQUIPPED
 			count = equippedcount;
 		}
-		int hits = 0;
+		int missing = 0;
 		int objs = 0;
 		int i = 0;
 		for (; i < 10; ++i) {
 			if (tmp.Find("server" + i)) {
 				++objs;
-				tmp.Find("server" + i).GetComponent<RectTransform>().localPosition = new Vector3((i - hits) % 3 * 200 - 200, Mathf.Floor((i - hits) / 3) * -225, 0);
+				tmp.Find("server" + i).GetComponent<RectTransform>().localPosition = new Vector3((i - missing) % 3 * 200 - 200, Mathf.Floor((i - missing) / 3) * -225, 0);
 			} else {
-				++hits;
+				++missing;
 			}
 			if (objs == count) break; //skip searching for more objects in the array
 		}
-		maxscroll[what] = Mathf.Floor((i - hits) / 3) * 225;
+		maxscroll[what] = Mathf.Floor((i - missing) / 3) * 225;
 	}
 
 	void create_server(int where, int i) {
