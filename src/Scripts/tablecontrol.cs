@@ -60,7 +60,7 @@ public class tablecontrol : MonoBehaviour
 
     void Update()
     {
-        double msfrompet = Convert.ToDouble(tcp.timestamp - lastcollect);
+        double msfrompet = tcp.timestamp - lastcollect;
         msfrompet = Math.Floor(msfrompet * ((double)petsstats[equippedpet][3] / 60000d));
 
         if (msfrompet < 0)
@@ -93,18 +93,18 @@ public class tablecontrol : MonoBehaviour
     {
         if (tcp.eventsenabled == true)
         { 
-            double[] a = tcp.collect();
-            if (a == null)
+            double[] collected = tcp.collect();
+            if (collected == null)
             {
                 return;
             }
             double moneyold = money;
-            Debug.Log(a[0]);
-            money = a[0];
-            double msfrompet = Convert.ToDouble(tcp.timestamp - lastcollect);
+            Debug.Log(collected[0]);
+            money = collected[0];
+            double msfrompet = tcp.timestamp - lastcollect;
             double moneychangemsfrompet = Math.Floor(msfrompet * ((double)petsstats[equippedpet][3] / 60000d));
             moneychangemsfrompet = Math.Min(moneychangemsfrompet, (double)petsstats[equippedpet][4]);
-            lastcollect = a[1];
+            lastcollect = collected[1];
 
             moneychange.startmoney = moneyold + (tcp.timestamp - lastmoneycheck) * moneyspeed / 1000;
             moneychange.change = moneychangemsfrompet;
