@@ -33,48 +33,48 @@ public class timer : MonoBehaviour
         else if (special == 0)
         {
             double tempnow = now;
-            double plquant = Mathf.Floor((float)(tempnow / (1000.0 * 60.0 * 60.0)));
+            double hours = Mathf.Floor((float)(tempnow / (1000.0 * 60.0 * 60.0)));
             tempnow = tempnow % (1000.0 * 60.0 * 60.0);
-            double plmin = Mathf.Floor((float)(tempnow / (1000.0 * 60.0)));
+            double minutes = Mathf.Floor((float)(tempnow / (1000.0 * 60.0)));
             tempnow = tempnow % (1000.0 * 60.0);
-            double plsec = Mathf.Floor((float)(tempnow / (1000.0)));
+            double seconds = Mathf.Floor((float)(tempnow / (1000.0)));
 
 
             string toprint = string.Empty;
-            Debug.Log(plmin);
-            if (plquant > 9.0)
+            Debug.Log(minutes);
+            if (hours > 9.0)
             {
-                toprint += plquant;
+                toprint += hours;
             }
-            else if (plquant > 0.0)
+            else if (hours > 0.0)
             {
-                toprint += ("0" + plquant);
-            }
-            else
-            {
-                toprint += "00";
-            }
-            toprint += ":";
-            if (plmin > 9.0)
-            {
-                toprint += plmin;
-            }
-            else if (plmin > 0.0)
-            {
-                toprint += ("0" + plmin);
+                toprint += ("0" + hours);
             }
             else
             {
                 toprint += "00";
             }
             toprint += ":";
-            if (plsec > 9.0)
+            if (minutes > 9.0)
             {
-                toprint += plsec;
+                toprint += minutes;
             }
-            else if (plsec > 0.0)
+            else if (minutes > 0.0)
             {
-                toprint += ("0" + plsec);
+                toprint += ("0" + minutes);
+            }
+            else
+            {
+                toprint += "00";
+            }
+            toprint += ":";
+            if (seconds > 9.0)
+            {
+                toprint += seconds;
+            }
+            else if (seconds > 0.0)
+            {
+                toprint += ("0" + seconds);
             }
             else
             {
@@ -86,7 +86,7 @@ public class timer : MonoBehaviour
         //two decimal timer
         else if (special == 1)
         {
-            text.text = prefix + (Mathf.Floor(float.Parse(string.Empty + (now * 100.0)))/100f) + end;
+            text.text = prefix + (Mathf.Floor((float)(now * 100.0))/100f) + end;
         }
 
         now += change * Time.deltaTime;
